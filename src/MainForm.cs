@@ -89,6 +89,7 @@ namespace VeltaLix {
 		public MainForm(string[] args) {
 			InitializeComponent();
 			var config = new Properties.Settings();
+			tcpPortNo = config.TcpPort;
 			pbScreen.Image = new Bitmap(320, 240);
 			timerProcessQueue.Enabled = true;
 
@@ -656,9 +657,8 @@ namespace VeltaLix {
 		// routines to draw pixels on picturebox
 		// write and write repeat
 		private void WriteRepeat(int x, int y, int len, byte r, byte g, byte b, bool vertical) {
-			// The check lets x=320 or y=240 through. The buffer index test below then stops the
-			// writes.
-			if (x <= 320 && y <= 240) {
+			// A start outside the 320x240 screen is refused, as SetPosition does.
+			if (x < 320 && y < 240) {
 				// draw repeated point here
 				Bitmap b2 = (Bitmap)pbScreen.Image;
 
@@ -725,7 +725,7 @@ namespace VeltaLix {
 			}
 		}
 		private void Write(int x, int y, int len, pix[] pixels, bool vertical) {
-			if (x <= 320 && y <= 240) {
+			if (x < 320 && y < 240) {
 				Bitmap b = (Bitmap)pbScreen.Image;
 
 				Rectangle rect = new Rectangle(0, 0, b.Width, b.Height);
@@ -1343,8 +1343,7 @@ namespace VeltaLix {
 
 				// convert stream to byte array to string (base64)
 				var base64 = Convert.ToBase64String(stream.ToArray());
-				// The image is PNG data, even though the data URI declares a gif type.
-				base64 = "<img src=\"data:image/gif;base64," + base64 + "\"width=\"320\" height=\"240\" alt=\"Flexi\">";
+				base64 = "<img src=\"data:image/png;base64," + base64 + "\"width=\"320\" height=\"240\" alt=\"Flexi\">";
 				// Each image is labelled with its state and its menu, instance and line counters.
 				file.WriteLine(Crawl_State.ToString() + ": " + Crawl_MainMenuNo.ToString() + ", " + Crawl_InstanceNo.ToString() + ", " + Crawl_ParmLineNo.ToString());
 				file.WriteLine(base64);

@@ -29,10 +29,11 @@ namespace VeltaLix.Tests {
 		public void LiveScreen_ShowsTheDevicesFrame() {
 			using (new Device("127.0.0.2")) {
 				App.Run(new[] { "127.0.0.2" }, f => {
-					Assert.True(App.Until(() => App.Pixel(f, 10, 180) == Row));
-					Assert.Equal(Row, App.Pixel(f, 319, 45));
+					// the frame's last message is the white below the menu rows
+					Assert.True(App.Until(() => App.Pixel(f, 0, 239) == White));
 					Assert.Equal(White, App.Pixel(f, 10, 44));
-					Assert.Equal(White, App.Pixel(f, 0, 239));
+					Assert.Equal(Row, App.Pixel(f, 319, 45));
+					Assert.Equal(Row, App.Pixel(f, 10, 180));
 				});
 			}
 		}
@@ -85,7 +86,7 @@ namespace VeltaLix.Tests {
 			try {
 				using (new Device("127.0.0.6")) {
 					App.Run(new[] { "127.0.0.6" }, f => {
-						Assert.True(App.Until(() => App.Pixel(f, 10, 180) == Row));
+						Assert.True(App.Until(() => App.Pixel(f, 0, 239) == White));
 						App.SaveAs(file);
 						App.Field<ToolStripButton>(f, "tsbCrawl").PerformClick();
 						// the crawl steps every 2 s on a 1 s timer; the test lets it step at once
@@ -97,6 +98,8 @@ namespace VeltaLix.Tests {
 							}
 							return false;
 						}, 60));
+						// Mono turns Idle off while DoEvents runs and back on when it returns
+						Application.DoEvents();
 						Assert.Equal("Crawl Ended", App.Status(f));
 					});
 				}

@@ -73,7 +73,8 @@ namespace VeltaLix.Tests {
 			// nothing answers on 127.0.0.9
 			App.Run(new[] { "127.0.0.9" }, f => {
 				Assert.True(App.Until(() => App.Status(f) == "Failed to connect. Please check IP address and try again."), App.Status(f));
-				Assert.Equal("Connect", App.Field<ToolStripButton>(f, "tsbConnectDisconnect").Text);
+				// DoConnect sets the button after the status
+				Assert.True(App.Until(() => App.Field<ToolStripButton>(f, "tsbConnectDisconnect").Text == "Connect"));
 				var log = App.Field<ListBox>(f, "lbLog");
 				App.Call(App.Field<StatusStrip>(f, "ssStatus"), "OnDoubleClick", EventArgs.Empty);
 				Assert.True(log.Visible);
@@ -99,6 +100,18 @@ namespace VeltaLix.Tests {
 			Assert.Equal(3, App.Settings()["LastComIndex"]);
 			App.Run(new string[0], f => Assert.Equal("127.0.0.8", Port(f).Text));
 			Assert.Equal(0, App.Settings()["LastComIndex"]);
+		}
+
+		[Fact]
+		public void TcpPortSetting_IsThePortConnectUses() {
+			App.Save("TcpPort", 55556);
+			try {
+				using (new Responder("127.0.0.5", 55556).Connectable()) {
+					App.Run(new[] { "127.0.0.5" }, f => Assert.True(App.Until(() => App.Status(f).StartsWith("Connected to Controller")), App.Status(f)));
+				}
+			} finally {
+				App.Save("TcpPort", 55555);
+			}
 		}
 
 		[Fact]
