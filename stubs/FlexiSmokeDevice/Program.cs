@@ -135,15 +135,20 @@ namespace FlexiSmokeDevice {
 			Console.WriteLine("Touch {0},{1} (screen {2},{3})", x, y, screenX, screenY);
 			lock (screenLock) {
 				int old = highlightedRow;
-				highlightedRow = Array.FindIndex(RowCentres, c => screenY >= c - 15 && screenY < c + 15);
+				highlightedRow = RowAt(screenY);
 				foreach (int row in new[] { old, highlightedRow }.Distinct().Where(r => r >= 0)) {
 					SendRows(stream, RowCentres[row] - 15, RowCentres[row] + 15);
 				}
 			}
 		}
 
+		// the menu row that line y belongs to, or -1
+		static int RowAt(int y) {
+			return Array.FindIndex(RowCentres, c => y >= c - 15 && y < c + 15);
+		}
+
 		static ushort ColourOf(int y) {
-			int row = Array.FindIndex(RowCentres, c => y >= c - 15 && y < c + 15);
+			int row = RowAt(y);
 			return row < 0 ? White : row == highlightedRow ? HighlightColour : RowColour;
 		}
 

@@ -38,24 +38,22 @@ namespace VeltaLix.Tests {
 			}
 		}
 
+		// clicks the second menu row; the device gets the touch as sent and highlights the row
+		static void TouchSecondRow(string sent, params string[] device) {
+			using (var standIn = new Device(device)) {
+				App.Run(new[] { device[0] }, f => {
+					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Row));
+					App.Click(f, 10, 100);
+					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Highlight));
+					Assert.Contains("Touch " + sent, standIn.Output);
+				});
+			}
+		}
+
 		[Fact]
 		public void Touch_ReachesTheDevice_MirroredWhenTurned() {
-			using (var device = new Device("127.0.0.2")) {
-				App.Run(new[] { "127.0.0.2" }, f => {
-					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Row));
-					App.Click(f, 10, 100);
-					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Highlight));
-					Assert.Contains("Touch 10,100", device.Output);
-				});
-			}
-			using (var device = new Device("127.0.0.3", "253.0.0.26=1")) {
-				App.Run(new[] { "127.0.0.3" }, f => {
-					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Row));
-					App.Click(f, 10, 100);
-					Assert.True(App.Until(() => App.Pixel(f, 10, 100) == Highlight));
-					Assert.Contains("Touch 310,140", device.Output);
-				});
-			}
+			TouchSecondRow("10,100", "127.0.0.2");
+			TouchSecondRow("310,140", "127.0.0.3", "253.0.0.26=1");
 		}
 
 		[Fact]
