@@ -49,6 +49,10 @@ namespace VeltaLix {
 			/// count a single read of one block can need.
 			/// </summary>
 			public byte[] buffer = new byte[ 320 * 240 * 2 ];
+			/// <summary>
+			/// Bytes of the message being read that are already in buffer.
+			/// </summary>
+			public int received;
 			public Connection(TcpClient client) {
 				this.client = client;
 			}
@@ -68,6 +72,8 @@ namespace VeltaLix {
 
 		List<ushort> buffer = new List<ushort>();
 		DateTime lastRx = DateTime.Now;
+		// the first byte of a word that the next serial event completes, -1 for none
+		int oddByte = -1;
 		private class PixelData {
 			public bool repeat;
 			public int x;
@@ -349,6 +355,7 @@ namespace VeltaLix {
 			}
 			catch (Exception ex) {
 				Log(string.Format("Connect exception: {0} {1}", ex.Message, ex.InnerException != null ? ex.InnerException.Message : string.Empty), true);
+				Stop();
 				ConnectError(ex);
 			}
 			return result;
@@ -361,6 +368,15 @@ namespace VeltaLix {
 				if (c.client.Connected) {
 					int bytesRead;
 					if ((bytesRead = c.client.GetStream().EndRead(ar)) > 0) {
+						// A read may return less than was asked for, for example a block that
+						// spans network segments. The rest is read into the buffer behind it.
+						int bytesWanted = (WaitState == waitState.WaitWrite ? WaitCount : headerLength) * 2;
+						if ((c.received += bytesRead) < bytesWanted) {
+							c.client.GetStream().BeginRead(c.buffer, c.received, bytesWanted - c.received, new AsyncCallback(TCPDataCallback), c);
+							return;
+						}
+						bytesRead = c.received;
+						c.received = 0;
 						ushort[] buf = null;
 						buf = new ushort[bytesRead / 2];
 						int n = 0;
@@ -399,9 +415,9 @@ namespace VeltaLix {
 
 
 		/// <summary>
-		/// Handles one TCP read as a whole message. The header is a type word, then x, y, count and
-		/// a colour word. Type bit 0 means a pixel buffer follows, bit 1 a repeated colour, bit 2
-		/// vertical stepping and bit 3 alive.
+		/// Handles one whole message, which may take more than one TCP read. The header is a type
+		/// word, then x, y, count and a colour word. Type bit 0 means a pixel buffer follows, bit 1
+		/// a repeated colour, bit 2 vertical stepping and bit 3 alive.
 		/// </summary>
 		private int ProcessMessage(ushort[] buf) {
 			switch (this.WaitState) {
@@ -589,7 +605,7 @@ namespace VeltaLix {
 			} else {
 				Log("Failed to connect. Please check IP address and try again.", true);
 				SetStatusText(ssStatus, "Failed to connect. Please check IP address and try again.");
-				tsbConnectDisconnect.Text = "Connect";
+				SetToolStripButtonText(tsbConnectDisconnect, "Connect");
 				Enable(tscbPort, true);
 			}
 		}
@@ -626,8 +642,8 @@ namespace VeltaLix {
 			// A non-zero orientation means the device screen is rotated 180 degrees, so both axes
 			// are mirrored.
 			if (orientation != 0) {
-				x = 320 - x;
-				y = 240 - y;
+				x = 319 - x;
+				y = 239 - y;
 			}
 			byte xh = (byte)(x >> 8);
 			byte xl = (byte)(x & 255);
@@ -947,14 +963,20 @@ namespace VeltaLix {
 		}
 
 		/// <summary>
-		/// Reads whatever is buffered. An odd trailing byte is lost, so a word split across two
-		/// events is dropped.
+		/// Reads whatever is buffered. An odd trailing byte is kept and starts the next event's
+		/// words, so a word split across two events is put together, unless the gap of more than
+		/// 500 ms that discards a partial message comes between.
 		/// </summary>
 		private void port_DataReceived(object sender, SerialDataReceivedEventArgs e) {
 			try {
 				int bytesRead = (sender as SerialPort).BytesToRead;
-				byte[] buffer = new byte[bytesRead];
-				bytesRead = (sender as SerialPort).Read(buffer, 0, buffer.Length);
+				byte[] buffer = new byte[bytesRead + 1];
+				int kept = 0;
+				if (oddByte >= 0 && (DateTime.Now - lastRx).TotalMilliseconds <= 500) {
+					buffer[kept++] = (byte)oddByte;
+				}
+				bytesRead = kept + (sender as SerialPort).Read(buffer, kept, bytesRead);
+				oddByte = (bytesRead % 2 != 0) ? buffer[bytesRead - 1] : -1;
 				ushort[] buf = null;
 				buf = new ushort[bytesRead / 2];
 				int n = 0;
@@ -990,6 +1012,7 @@ namespace VeltaLix {
 				}
 				// The parser must start at a header before the first serial byte arrives.
 				WaitState = waitState.waitHeader;
+				this.ReleaseCandidate = string.Empty;
 				port = new SerialPort((string)comPort, 128000, Parity.None, 8, StopBits.One);
 				port.ReadTimeout = 1000;
 				port.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
@@ -1326,8 +1349,8 @@ namespace VeltaLix {
 			// Crawl coordinates are screen coordinates and are mirrored the same way as mouse
 			// clicks.
 			if (orientation != 0) {
-				X = 320 - X;
-				Y = 240 - Y;
+				X = 319 - X;
+				Y = 239 - Y;
 			}
 			byte xh = (byte)(X >> 8);
 			byte xl = (byte)(X & 255);

@@ -129,8 +129,8 @@ namespace FlexiSmokeDevice {
 		static void Touch(NetworkStream stream, int x, int y) {
 			int screenX = x, screenY = y;
 			if (int.Parse(parms["253.0.0.26"]) != 0) {
-				screenX = Width - x;
-				screenY = Height - y;
+				screenX = Width - 1 - x;
+				screenY = Height - 1 - y;
 			}
 			Console.WriteLine("Touch {0},{1} (screen {2},{3})", x, y, screenX, screenY);
 			lock (screenLock) {

@@ -36,6 +36,14 @@ namespace VeltaLix.Tests {
 					Assert.Equal(Row, App.Pixel(f, 10, 180));
 				});
 			}
+			// a block split across two reads, then a repeat that must still be read as a header
+			using (var device = new Responder("127.0.0.4").Connectable()) {
+				device.Screen = new ushort[] { 0x01, 0, 0, 8, 0, 0xF800, 0xF800, 0xF800, 0xF800, 0xF800, 0xF800, 0xF800, 0x001F, 0x02, 0, 1, 1, 0x001F };
+				App.Run(new[] { "127.0.0.4" }, f => {
+					Assert.True(App.Until(() => App.Pixel(f, 0, 1) == Row));
+					Assert.Equal(new[] { Highlight, Highlight, Row }, new[] { App.Pixel(f, 0, 0), App.Pixel(f, 6, 0), App.Pixel(f, 7, 0) });
+				});
+			}
 		}
 
 		// clicks the second menu row; the device gets the touch as sent and highlights the row
@@ -53,7 +61,7 @@ namespace VeltaLix.Tests {
 		[Fact]
 		public void Touch_ReachesTheDevice_MirroredWhenTurned() {
 			TouchSecondRow("10,100", "127.0.0.2");
-			TouchSecondRow("310,140", "127.0.0.3", "253.0.0.26=1");
+			TouchSecondRow("309,139", "127.0.0.3", "253.0.0.26=1");
 		}
 
 		[Fact]

@@ -67,9 +67,12 @@ namespace VeltaLix.Tests {
 					Words(f, 0x10, 0x00FD, 0x1A00, 1, 0); // 253.0.0.26 = 1: the screen is turned
 					App.Click(f, 10, 20);
 					Assert.True(App.Until(() => { lock (device.Received) return device.Received.Count == 6; }));
-					Assert.Equal(new byte[] { 0x12, 0x34, 0x01, 0x36, 0x00, 0xDC }, device.Received);
+					Assert.Equal(new byte[] { 0x12, 0x34, 0x01, 0x35, 0x00, 0xDB }, device.Received);
 					Words(f, 0x10, 0x0AFD, 0x2001, 2, 0); // 253.10.1.32: RC 2
-					Words(f, 0x10, 0x0AFD, 0x1301, 105, 0); // 253.10.1.19: version times 100
+					using (var pty = new Pty()) { // 253.10.1.19: version times 100, in events of 3 and 7 bytes
+						pty.Receive(f, 0x10, 0, 0xFD);
+						pty.Receive(f, 0x0A, 0x01, 0x13, 105, 0, 0, 0);
+					}
 					Assert.Equal("Connected to Controller, SW-Version 1.05 RC 2", App.Status(f));
 					Words(f, 0x10, 0x0AFD, 0x1301, 0x0300, 0x0503); // major.minor, RC in the high byte
 					Assert.Equal("Connected to Controller, SW-Version 5.03 RC 3", App.Status(f));
