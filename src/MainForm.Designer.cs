@@ -73,7 +73,7 @@ namespace VeltaLix {
 			// 
 			this.timerProcessQueue.Enabled = true;
 			this.timerProcessQueue.Interval = 50;
-			this.timerProcessQueue.Tick += new System.EventHandler(this.timerInvalidate_Tick);
+			this.timerProcessQueue.Tick += new System.EventHandler(this.timerProcessQueue_Tick);
 			// 
 			// ssStatus
 			// 
@@ -85,7 +85,7 @@ namespace VeltaLix {
 			this.ssStatus.ShowItemToolTips = true;
 			this.ssStatus.Size = new System.Drawing.Size(320, 22);
 			this.ssStatus.TabIndex = 9;
-			this.ssStatus.DoubleClick += new System.EventHandler(this.stStatus_DoubleClick);
+			this.ssStatus.DoubleClick += new System.EventHandler(this.ssStatus_DoubleClick);
 			// 
 			// toolStripStatusLabel1
 			// 
@@ -178,7 +178,7 @@ namespace VeltaLix {
 			this.pbScreen.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
 			this.pbScreen.TabIndex = 5;
 			this.pbScreen.TabStop = false;
-			this.pbScreen.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseDown);
+			this.pbScreen.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pbScreen_MouseDown);
 			// 
 			// tsMenu
 			// 
@@ -238,7 +238,7 @@ namespace VeltaLix {
 			this.tsbSaveImage.Name = "tsbSaveImage";
 			this.tsbSaveImage.Size = new System.Drawing.Size(71, 22);
 			this.tsbSaveImage.Text = "Save Image";
-			this.tsbSaveImage.Click += new System.EventHandler(this.btSaveImage_Click);
+			this.tsbSaveImage.Click += new System.EventHandler(this.tsbSaveImage_Click);
 			// 
 			// toolStripSeparator3
 			// 
@@ -273,7 +273,7 @@ namespace VeltaLix {
 			this.MinimumSize = new System.Drawing.Size(336, 330);
 			this.Name = "MainForm";
 			this.Text = "VeltaLix";
-			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MainForm_KeyDown);
 			this.ssStatus.ResumeLayout(false);
 			this.ssStatus.PerformLayout();

@@ -635,7 +635,7 @@ namespace VeltaLix {
 			}
 		}
 
-		private void pictureBox1_MouseDown(object sender, MouseEventArgs e) {
+		private void pbScreen_MouseDown(object sender, MouseEventArgs e) {
 			// send mouse event
 			int x = (int)((double)e.X / (double)pbScreen.Width * 320d);
 			int y = (int)((double)e.Y / (double)pbScreen.Height * 240d);
@@ -801,7 +801,7 @@ namespace VeltaLix {
 		}
 
 
-		private void btSaveImage_Click(object sender, EventArgs e) {
+		private void tsbSaveImage_Click(object sender, EventArgs e) {
 			using (SaveFileDialog dlg = new SaveFileDialog()) {
 				dlg.Filter = "PNG file (*.png)|*.png";
 				if (dlg.ShowDialog() == DialogResult.OK) {
@@ -809,7 +809,7 @@ namespace VeltaLix {
 				}
 			}
 		}
-		private void Form1_FormClosed(object sender, FormClosedEventArgs e) {
+		private void MainForm_FormClosed(object sender, FormClosedEventArgs e) {
 			var config = new Properties.Settings();
 			// With no selection the typed text is kept as LastIP. Otherwise only the chosen index
 			// is saved.
@@ -826,7 +826,7 @@ namespace VeltaLix {
 		/// <summary>
 		/// This fires every 50 ms and redraws only when something is queued.
 		/// </summary>
-		private void timerInvalidate_Tick(object sender, EventArgs e) {
+		private void timerProcessQueue_Tick(object sender, EventArgs e) {
 
 			int count = 0;
 			lock (pixelDataQueue) {
@@ -840,7 +840,7 @@ namespace VeltaLix {
 
 		private bool lbLogFront = false;
 
-		private void stStatus_DoubleClick(object sender, EventArgs e) {
+		private void ssStatus_DoubleClick(object sender, EventArgs e) {
 			lbLog.Visible = !lbLog.Visible;
 			cbVerbose.Visible = !cbVerbose.Visible;
 			if (lbLog.Visible) { lbLog.BringToFront(); lbLogFront = true; }

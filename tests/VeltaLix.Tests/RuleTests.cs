@@ -19,7 +19,7 @@ namespace VeltaLix.Tests {
 		}
 
 		static void Draw(MainForm f) {
-			App.Call(f, "timerInvalidate_Tick", null, EventArgs.Empty);
+			App.Call(f, "timerProcessQueue_Tick", null, EventArgs.Empty);
 		}
 
 		[Fact]
