@@ -40,7 +40,7 @@ namespace VeltaLix {
 		bool Vertical;
 
 		private DateTime LastReceivedTime = DateTime.MinValue;
-		private DateTime LastCrowlEventTime = DateTime.MinValue;
+		private DateTime LastCrawlEventTime = DateTime.MinValue;
 
 		private class Connection {
 			public TcpClient client;
@@ -186,11 +186,11 @@ namespace VeltaLix {
 			}
 		}
 
-		delegate void SetMenuStripTextDelegate(ToolStripButton ss, string t);
+		delegate void SetToolStripButtonTextDelegate(ToolStripButton ss, string t);
 
 		private void SetToolStripButtonText(ToolStripButton ss, string t) {
 			if (this.InvokeRequired) {
-				this.Invoke(new SetMenuStripTextDelegate(SetToolStripButtonText), new object[] { ss, t });
+				this.Invoke(new SetToolStripButtonTextDelegate(SetToolStripButtonText), new object[] { ss, t });
 			} else {
 				ss.Text = t;
 			}
@@ -247,10 +247,10 @@ namespace VeltaLix {
 		}
 
 		// add delegate for write repeat
-		delegate void WriteRepeatDelgate(Control c, int x, int y, int len, byte r, byte g, byte b, bool vertical);
+		delegate void WriteRepeatDelegate(Control c, int x, int y, int len, byte r, byte g, byte b, bool vertical);
 		private void WriteRepeat(Control c, int x, int y, int len, byte r, byte g, byte b, bool vertical) {
 			if (c.InvokeRequired) {
-				c.Invoke(new WriteRepeatDelgate(WriteRepeat), new object[] { c, x, y, len, r, g, b, vertical });
+				c.Invoke(new WriteRepeatDelegate(WriteRepeat), new object[] { c, x, y, len, r, g, b, vertical });
 			} else {
 				WriteRepeat(x, y, len, r, g, b, vertical);
 			}
@@ -908,13 +908,13 @@ namespace VeltaLix {
 				}
 			}
 			// Crawl TimerCheck
-			if (LastCrowlEventTime != DateTime.MinValue) {
-				var timeDiff = DateTime.Now - LastCrowlEventTime;
+			if (LastCrawlEventTime != DateTime.MinValue) {
+				var timeDiff = DateTime.Now - LastCrawlEventTime;
 				if (timeDiff > TimeSpan.FromSeconds(2)) {
 					// This is cleared before the step runs. A step that does not set it again,
 					// such as idle or finish, stops the stepping.
-					LastCrowlEventTime = DateTime.MinValue;
-					tcbCrawl__Timer_Click(null, null);
+					LastCrawlEventTime = DateTime.MinValue;
+					Crawl_TimerEvent(null, null);
 				}
 			}
 		}
@@ -1129,7 +1129,7 @@ namespace VeltaLix {
 						CrawlfileName = dlg.FileName;
 						Crawlfile = new StreamWriter(CrawlfileName);
 						Crawl_State = 1;
-						tcbCrawl__Timer_Click(null, null);
+						Crawl_TimerEvent(null, null);
 					} catch (Exception ex) {
 						MessageBox.Show(string.Format("Exception creating file: {0}", ex.Message), "Exception");
 						tsbCrawl.Enabled = true;
@@ -1139,7 +1139,7 @@ namespace VeltaLix {
 		}
 
 		// Crawl state machine
-		private void tcbCrawl__Timer_Click(object sender, EventArgs e) {
+		private void Crawl_TimerEvent(object sender, EventArgs e) {
 			SetStatusText(ssStatus, "Crawl timer event state: " + Crawl_State.ToString());
 			switch (Crawl_State) {
 				case 0: // idle
@@ -1150,7 +1150,7 @@ namespace VeltaLix {
 					Crawlfile.WriteLine("<body>");
 					Crawlfile.WriteLine("<table border=\"1\">");
 					Crawl_State++;
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 2: // MenuCrawl
 					Crawl_ParmLineNo = 0;
@@ -1160,26 +1160,26 @@ namespace VeltaLix {
 						// Colours are compared as the ARGB hex strings that Color.Name returns for
 						// unnamed colours.
 						if ( Crawl_GetPixelColor(51,44) == "ffd8ecf0" ) { // Pixelf ummer 6 ist schon der Konfig -> Schluss
-							tcbCrawl_WriteMouse(300, 220); // Close Menu
+							Crawl_WriteMouse(300, 220); // Close Menu
 							Crawl_MainMenuNo = 0;
 						}  else {
 							Crawl_State = 9;
 						}
-						LastCrowlEventTime = DateTime.Now;
+						LastCrawlEventTime = DateTime.Now;
 					} else {
 						Crawl_MainMenuNo++;
 						// A menu row that is still background colour ends the crawl.
 						if (Crawl_GetPixelColor(10, 20 + 40 * Crawl_MainMenuNo) != "fff8fcf8") {
 							Crawlfile.WriteLine("<tr>");
 							Crawlfile.WriteLine("<td rowspan=2 >");
-							tcbCrawl_WriteImage(Crawlfile);
+							Crawl_WriteImage(Crawlfile);
 							Crawlfile.WriteLine("</td>");
-							tcbCrawl_WriteMouse(10, 20 + Crawl_MainMenuNo * 40);
+							Crawl_WriteMouse(10, 20 + Crawl_MainMenuNo * 40);
 							Crawl_State++;
 						} else {
 							Crawl_State = 9; // write only pictures not used menu rows
 						}
-						LastCrowlEventTime = DateTime.Now;
+						LastCrawlEventTime = DateTime.Now;
 					}
 					break;
 				case 3: // InstanceCrawl
@@ -1189,8 +1189,8 @@ namespace VeltaLix {
 					if (Crawl_InstanceNo == 0) {
 						if (Color == "ff302c40") {						
 							Crawlfile.WriteLine("<td rowspan=2>");
-							tcbCrawl_WriteImage(Crawlfile);	
-							tcbCrawl_WriteMouse(40, 60);
+							Crawl_WriteImage(Crawlfile);	
+							Crawl_WriteMouse(40, 60);
 							Crawl_InstanceNo = 1;	
 						} else {
 							Crawlfile.WriteLine("<td rowspan=1>");
@@ -1213,7 +1213,7 @@ namespace VeltaLix {
 						Crawlfile.WriteLine("<tr>");
 						Crawl_RowAdded = true;
 						if (Color == "ff302c40") {
-							tcbCrawl_WriteMouse(80, 60);
+							Crawl_WriteMouse(80, 60);
 						}						
 						Crawl_InstanceNo = 2;
 						Crawl_State++;
@@ -1222,7 +1222,7 @@ namespace VeltaLix {
 						Crawlfile.WriteLine("</td>");
 						Crawlfile.WriteLine("</tr>");
 						if (Crawl_InstanceNo != 3) {
-							tcbCrawl_WriteMouse(24, 210);
+							Crawl_WriteMouse(24, 210);
 						} else {
 							Crawlfile.WriteLine("<tr>");
 							Crawlfile.WriteLine("<td rowspan=1>");
@@ -1233,7 +1233,7 @@ namespace VeltaLix {
 						Crawl_RowAdded = false;
 						Crawl_State = 2; // go back to menu crawl
 					}
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 4: // ParamCrawl
 					if (Crawl_ParmLineNo == 0) {  // set the first Mouse Pos
@@ -1242,7 +1242,7 @@ namespace VeltaLix {
 							Crawl_RowAdded = true;
 						}
 						Crawlfile.WriteLine("<td rowspan=4>");
-						tcbCrawl_WriteImage(Crawlfile);
+						Crawl_WriteImage(Crawlfile);
 						Crawlfile.WriteLine("</td>");
 						Crawl_ParmLineNo = 1;
 						// This sends a touch at x 10, y 60.
@@ -1261,20 +1261,20 @@ namespace VeltaLix {
 							Crawlfile.WriteLine("</tr>");
 							Crawl_RowAdded = false;
 						} else {
-							tcbCrawl_WriteMouse(10, 20 + Crawl_ParmLineNo * 40);
+							Crawl_WriteMouse(10, 20 + Crawl_ParmLineNo * 40);
 							Crawl_State++;
 						}
 					} else {
 						if (Crawl_GetPixelColor(300, 220) == "ffd8ecf0") {
-							tcbCrawl_WriteMouse(300, 220);
+							Crawl_WriteMouse(300, 220);
 							Crawl_ParmLineNo = 0;
 						} else {
-							tcbCrawl_WriteMouse(24, 210);
+							Crawl_WriteMouse(24, 210);
 							Crawl_State = 3;
 							Crawl_ParmLineNo = 0;
 						}
 					}
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 5: // MouseRight
 					if (!Crawl_RowAdded) {
@@ -1282,52 +1282,52 @@ namespace VeltaLix {
 						Crawl_RowAdded = true;
 					}
 					Crawlfile.WriteLine("<td>");
-					tcbCrawl_WriteImage(Crawlfile);
+					Crawl_WriteImage(Crawlfile);
 					Crawlfile.WriteLine("</td>");
 					Send(new byte[] { 0x12, 0x34, 0x0, 0xa, 0x0, 0x3c }); // delete the screen
 					Crawl_State++;
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 6: // MouseDown
 					// The crawl keeps scrolling while a scroll marker shows at the right edge of
 					// the current line.
 					if (Crawl_GetPixelColor(51, 44) == "ffe0f4f8") { // Pixel mit Bildname wenn nicht weiter gescrollt werden kann, sonst gesrollte Zeile
 						Crawlfile.WriteLine("<td>");
-						tcbCrawl_WriteImage(Crawlfile);
+						Crawl_WriteImage(Crawlfile);
 						Crawlfile.WriteLine("</td>");
 						Send(new byte[] { 0x12, 0x34, 0x0, 0xa, 0x0, 0x3c }); // delete the screen
 					} else if (Crawl_GetPixelColor(316, 4 + Crawl_ParmLineNo * 40) == "ff302c40") { // not the last parameter -> weiter scrollen
-						tcbCrawl_WriteMouse(300, 20 + Crawl_ParmLineNo * 40);
+						Crawl_WriteMouse(300, 20 + Crawl_ParmLineNo * 40);
 						Crawl_State++;
 					} else { // last parameter
 						Crawlfile.WriteLine("</tr>");
 						Crawl_RowAdded = false;
 						Crawl_State = 4;  // ParamCrawl						
 					}
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 7: // MouseMenu
 					var MenuColor = Crawl_GetPixelColor(300, 220);
 					Crawlfile.WriteLine("<td>");
-					tcbCrawl_WriteImage(Crawlfile);
+					Crawl_WriteImage(Crawlfile);
 					Crawlfile.WriteLine("</td>");
 					if (MenuColor == "ffd8ecf0") {
-						tcbCrawl_WriteMouse(300, 220); // forward mouse to correct position
+						Crawl_WriteMouse(300, 220); // forward mouse to correct position
 					} else {
 						Crawlfile.WriteLine("</tr>");
 						Crawl_RowAdded = false;
 						Crawl_State = 4;  // ParamCrawl	
-						tcbCrawl_WriteMouse(10, 220); // set mouse to next parameter
+						Crawl_WriteMouse(10, 220); // set mouse to next parameter
 					}
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 8: // Finish
 					if (Crawl_GetPixelColor(24, 210) == "ff302c40") {
-						tcbCrawl_WriteMouse(24, 210); // click AO Instance settings
+						Crawl_WriteMouse(24, 210); // click AO Instance settings
 					} else {
 						Crawl_State++;
 					}
-					LastCrowlEventTime = DateTime.Now;
+					LastCrawlEventTime = DateTime.Now;
 					break;
 				case 9: // write and end Html
 					Crawlfile.WriteLine("</table>");
@@ -1345,7 +1345,7 @@ namespace VeltaLix {
 
 
 		// hilfs routinen
-		private void tcbCrawl_WriteMouse(int X, int Y) {
+		private void Crawl_WriteMouse(int X, int Y) {
 			// Crawl coordinates are screen coordinates and are mirrored the same way as mouse
 			// clicks.
 			if (orientation != 0) {
@@ -1359,7 +1359,7 @@ namespace VeltaLix {
 			Send(new byte[] { 0x12, 0x34, xh, xl, yh, yl });
 		}
 
-		private void tcbCrawl_WriteImage(StreamWriter file) {
+		private void Crawl_WriteImage(StreamWriter file) {
 			// write picture of parameter with head line and right
 			using (var stream = new MemoryStream()) {
 				pbScreen.Image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);

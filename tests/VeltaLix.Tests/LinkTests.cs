@@ -99,8 +99,8 @@ namespace VeltaLix.Tests {
 						App.Field<Timer>(f, "timerDisconnect").Interval = 50;
 						// its last step opens the file, which Mono refuses (shared/NOTES.md)
 						Assert.Throws<Win32Exception>(() => App.Until(() => {
-							if (App.Field<DateTime>(f, "LastCrowlEventTime") != DateTime.MinValue) {
-								App.SetField(f, "LastCrowlEventTime", DateTime.Now.AddSeconds(-3));
+							if (App.Field<DateTime>(f, "LastCrawlEventTime") != DateTime.MinValue) {
+								App.SetField(f, "LastCrawlEventTime", DateTime.Now.AddSeconds(-3));
 							}
 							return false;
 						}, 60));
