@@ -423,18 +423,18 @@ namespace VeltaLix {
 			switch (this.WaitState) {
 				case waitState.waitHeader:
 					// should have 5 words
-					if (buf.Length == 5) {
+					if (buf.Length == headerLength) {
 						// filter invalid message types (testing!)
 						if ((buf[0] & 0xFFF0) != 0) {
 							Log(string.Format("Received invalid header type: 0x{0:X4}", (ushort)buf[0]), true);
 						} else {
 							// filter alive, do nothing
-							if ((buf[0] & 0x8) != 0) { // alive, no valid data
+							if ((buf[0] & GUI_TCP_TYPE_ALIVE) != 0) { // alive, no valid data
 								LastReceivedTime = DateTime.Now;
 								Log(string.Format("Received alive header: 0x{0:X4}", (ushort)buf[0]), false);
 							} else {
 								// filter buffer types
-								if ((buf[0] & 0x1) != 0) { // bit 0 set
+								if ((buf[0] & GUI_TCP_TYPE_BUFFER) != 0) { // bit 0 set
 									LastReceivedTime = DateTime.Now;
 									Vertical = (buf[0] & GUI_TCP_TYPE_VERTICAL) != 0;
 									XPos = buf[1];
@@ -444,7 +444,7 @@ namespace VeltaLix {
 									// This is the only path that keeps WaitWrite. Every other path
 									// falls through to the reset below.
 									return WaitCount;
-								} else if ((buf[0] & 0x2) != 0) {
+								} else if ((buf[0] & GUI_TCP_TYPE_REPEAT) != 0) {
 									LastReceivedTime = DateTime.Now;
 									Vertical = (buf[0] & GUI_TCP_TYPE_VERTICAL) != 0;
 									XPos = buf[1];
@@ -501,25 +501,25 @@ namespace VeltaLix {
 				// new commandary
 				case waitState.waitHeader:
 					// should have all now
-					if (buffer.Count == 5) { // header is 5 words long
+					if (buffer.Count == headerLength) { // header is 5 words long
 						// filter invalid message types (testing!)
 						if ((buffer[0] & 0xFFE0) != 0) {
 							Log(string.Format("Received invalid header type: 0x{0:X4}", (ushort)buffer[0]), true);
 						
 						} else {
 							// filter alive, do nothing
-							if ((buffer[0] & 0x8) != 0) { // alive, no valid data
+							if ((buffer[0] & GUI_TCP_TYPE_ALIVE) != 0) { // alive, no valid data
 								Log(string.Format("Received alive header: 0x{0:X4}", (ushort)buffer[0]), false);
 							
 							} else {
 								// filter buffer types
-								if ((buffer[0] & 0x1) != 0) { // bit 0 set
+								if ((buffer[0] & GUI_TCP_TYPE_BUFFER) != 0) { // bit 0 set
 									Vertical = (buffer[0] & GUI_TCP_TYPE_VERTICAL) != 0;
 									XPos = buffer[1];
 									YPos = buffer[2];
 									WaitCount = buffer[3];
 									WaitState = waitState.WaitWrite;
-								} else if ((buffer[0] & 0x2) != 0) {
+								} else if ((buffer[0] & GUI_TCP_TYPE_REPEAT) != 0) {
 									Vertical = (buffer[0] & GUI_TCP_TYPE_VERTICAL) != 0;
 									XPos = buffer[1];
 									YPos = buffer[2];
@@ -530,7 +530,7 @@ namespace VeltaLix {
 									lock (pixelDataQueue) {
 										pixelDataQueue.Enqueue(new PixelData { repeat = true, x = XPos, y = YPos, count = WaitCount, r = r, g = g, b = b, vertical = Vertical });
 									}
-								} else if ((buffer[0] & 0x10) != 0) { // ao settings have to be read
+								} else if ((buffer[0] & GUI_TCP_TYPE_AO_GET) != 0) { // ao settings have to be read
 									// 40 xx 05 xx YY-YY 00-1A 4B V-V
 									byte[] arr1 = BitConverter.GetBytes(buffer[1]);
 									byte[] arr2 = BitConverter.GetBytes(buffer[2]);
