@@ -100,7 +100,6 @@ namespace VeltaLix
         {
             string sXml;
             XmlDocument myXmlDocReader = new XmlDocument();
-            string result;
             // The parameter name is inserted into the path unescaped, so it must already be valid
             // inside a URL.
             sXml = GetHTTPTextFile(string.Format("http://{0}/proc/ao/{1}.xml", ip, parm));
@@ -134,8 +133,7 @@ namespace VeltaLix
                                 xmlaParmId = (XmlAttribute)xmlacParm.GetNamedItem(hex ? "hexvalue" : "value");
                                 if (xmlaParmId != null)
                                 {
-                                    result = xmlaParmId.Value;
-                                    return result;
+                                    return xmlaParmId.Value;
                                 }
                             }
                         }

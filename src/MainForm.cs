@@ -138,7 +138,7 @@ namespace VeltaLix {
 								// Only ports that exist right now are listed, which drops stale
 								// registry entries.
 								if (SerialPort.GetPortNames().Contains(port)) {
-									comports.Add((string)rk4.GetValue("PortName"));
+									comports.Add(port);
 								}
 							}
 						}
@@ -377,8 +377,7 @@ namespace VeltaLix {
 						}
 						bytesRead = c.received;
 						c.received = 0;
-						ushort[] buf = null;
-						buf = new ushort[bytesRead / 2];
+						ushort[] buf = new ushort[bytesRead / 2];
 						int n = 0;
 						// Words arrive low byte first. For example, bytes 0x34 0x12 become 0x1234.
 						// A trailing odd byte is dropped, and buf then has bytesRead / 2 words.
@@ -426,12 +425,12 @@ namespace VeltaLix {
 					if (buf.Length == headerLength) {
 						// filter invalid message types (testing!)
 						if ((buf[0] & 0xFFF0) != 0) {
-							Log(string.Format("Received invalid header type: 0x{0:X4}", (ushort)buf[0]), true);
+							Log(string.Format("Received invalid header type: 0x{0:X4}", buf[0]), true);
 						} else {
 							// filter alive, do nothing
 							if ((buf[0] & GUI_TCP_TYPE_ALIVE) != 0) { // alive, no valid data
 								LastReceivedTime = DateTime.Now;
-								Log(string.Format("Received alive header: 0x{0:X4}", (ushort)buf[0]), false);
+								Log(string.Format("Received alive header: 0x{0:X4}", buf[0]), false);
 							} else {
 								// filter buffer types
 								if ((buf[0] & GUI_TCP_TYPE_BUFFER) != 0) { // bit 0 set
@@ -504,12 +503,12 @@ namespace VeltaLix {
 					if (buffer.Count == headerLength) { // header is 5 words long
 						// filter invalid message types (testing!)
 						if ((buffer[0] & 0xFFE0) != 0) {
-							Log(string.Format("Received invalid header type: 0x{0:X4}", (ushort)buffer[0]), true);
+							Log(string.Format("Received invalid header type: 0x{0:X4}", buffer[0]), true);
 						
 						} else {
 							// filter alive, do nothing
 							if ((buffer[0] & GUI_TCP_TYPE_ALIVE) != 0) { // alive, no valid data
-								Log(string.Format("Received alive header: 0x{0:X4}", (ushort)buffer[0]), false);
+								Log(string.Format("Received alive header: 0x{0:X4}", buffer[0]), false);
 							
 							} else {
 								// filter buffer types
@@ -564,7 +563,7 @@ namespace VeltaLix {
 										SetStatusText(ssStatus, string.Format("Connected to Controller, SW-Version {0}{1}", FirmwareVersion, rc));
 									}
 								} else {
-									Log(string.Format("Received alive header: 0x{0:X4}", (ushort)buffer[0]), false);
+									Log(string.Format("Received alive header: 0x{0:X4}", buffer[0]), false);
 								}
 							}
 						}
@@ -637,8 +636,8 @@ namespace VeltaLix {
 
 		private void pbScreen_MouseDown(object sender, MouseEventArgs e) {
 			// send mouse event
-			int x = (int)((double)e.X / (double)pbScreen.Width * 320d);
-			int y = (int)((double)e.Y / (double)pbScreen.Height * 240d);
+			int x = (int)((double)e.X / pbScreen.Width * 320d);
+			int y = (int)((double)e.Y / pbScreen.Height * 240d);
 			// A non-zero orientation means the device screen is rotated 180 degrees, so both axes
 			// are mirrored.
 			if (orientation != 0) {
@@ -977,8 +976,7 @@ namespace VeltaLix {
 				}
 				bytesRead = kept + (sender as SerialPort).Read(buffer, kept, bytesRead);
 				oddByte = (bytesRead % 2 != 0) ? buffer[bytesRead - 1] : -1;
-				ushort[] buf = null;
-				buf = new ushort[bytesRead / 2];
+				ushort[] buf = new ushort[bytesRead / 2];
 				int n = 0;
 				for (int i = 0; i < bytesRead - 1; i = i + 2) {  // should align on word-boundaries
 					buf[n++] = (ushort)(buffer[i + 1] * 256 + buffer[i]);
