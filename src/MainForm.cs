@@ -123,22 +123,22 @@ namespace VeltaLix {
 		private List<string> ComPortNames(String VID, String PID) {
 			// Matches device keys that begin with this VID and PID. The dot stands for any
 			// separator character.
-			var _rx = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
+			var pattern = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
 			var comports = new List<string> {  };
 			try {
-				RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
-				foreach (String s3 in rk1.GetSubKeyNames()) {
-					RegistryKey rk2 = rk1.OpenSubKey(s3);
-					foreach (String s in rk2.GetSubKeyNames()) {
-						if (_rx.Match(s).Success) {
-							RegistryKey rk3 = rk2.OpenSubKey(s);
-							foreach (String s2 in rk3.GetSubKeyNames()) {
-								RegistryKey rk4 = rk3.OpenSubKey(s2).OpenSubKey("Device Parameters");
-								string port = (string)rk4.GetValue("PortName");
+				RegistryKey enumKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+				foreach (String enumerator in enumKey.GetSubKeyNames()) {
+					RegistryKey enumeratorKey = enumKey.OpenSubKey(enumerator);
+					foreach (String deviceId in enumeratorKey.GetSubKeyNames()) {
+						if (pattern.Match(deviceId).Success) {
+							RegistryKey deviceKey = enumeratorKey.OpenSubKey(deviceId);
+							foreach (String instance in deviceKey.GetSubKeyNames()) {
+								RegistryKey parametersKey = deviceKey.OpenSubKey(instance).OpenSubKey("Device Parameters");
+								string portName = (string)parametersKey.GetValue("PortName");
 								// Only ports that exist right now are listed, which drops stale
 								// registry entries.
-								if (SerialPort.GetPortNames().Contains(port)) {
-									comports.Add(port);
+								if (SerialPort.GetPortNames().Contains(portName)) {
+									comports.Add(portName);
 								}
 							}
 						}
@@ -675,19 +675,19 @@ namespace VeltaLix {
 			// A start outside the 320x240 screen is refused, as SetPosition does.
 			if (x < 320 && y < 240) {
 				// draw repeated point here
-				Bitmap b2 = (Bitmap)pbScreen.Image;
+				Bitmap bitmap = (Bitmap)pbScreen.Image;
 
-				Rectangle rect = new Rectangle(0, 0, b2.Width, b2.Height);
+				Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 				// The bitmap is 32 bits per pixel in B, G, R, A byte order, so each pixel starts
 				// at y * Stride + 4 * x.
 				System.Drawing.Imaging.BitmapData bmpData =
-					b2.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, b2.PixelFormat);
+					bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
 
 				// get the address of the first pixel data
 				IntPtr ptr = bmpData.Scan0;
 
 				//   (4 bytes per pixel for rgba)
-				int bytes = Math.Abs(bmpData.Stride) * b2.Height;
+				int bytes = Math.Abs(bmpData.Stride) * bitmap.Height;
 				// The whole bitmap is copied out and back on each call, so one call costs a
 				// full-frame copy whatever len is.
 				byte[] rgbaValues = new byte[bytes];
@@ -733,7 +733,7 @@ namespace VeltaLix {
 				System.Runtime.InteropServices.Marshal.Copy(rgbaValues, 0, ptr, bytes);
 
 				// Unlock the bits.
-				b2.UnlockBits(bmpData);
+				bitmap.UnlockBits(bmpData);
 
 			} else {
 				Log(string.Format("WriteRepeat() input of of range. x={0}, y={1}", x, y), true);
@@ -741,17 +741,17 @@ namespace VeltaLix {
 		}
 		private void Write(int x, int y, int len, pix[] pixels, bool vertical) {
 			if (x < 320 && y < 240) {
-				Bitmap b = (Bitmap)pbScreen.Image;
+				Bitmap bitmap = (Bitmap)pbScreen.Image;
 
-				Rectangle rect = new Rectangle(0, 0, b.Width, b.Height);
+				Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 				System.Drawing.Imaging.BitmapData bmpData =
-					b.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, b.PixelFormat);
+					bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
 
 				// get the address of the first pixel data
 				IntPtr ptr = bmpData.Scan0;
 
 				//   (4 bytes per pixel for rgba)
-				int bytes = Math.Abs(bmpData.Stride) * b.Height;
+				int bytes = Math.Abs(bmpData.Stride) * bitmap.Height;
 				byte[] rgbaValues = new byte[bytes];
 
 				// copy the values into the array
@@ -793,7 +793,7 @@ namespace VeltaLix {
 				System.Runtime.InteropServices.Marshal.Copy(rgbaValues, 0, ptr, bytes);
 
 				// Unlock the bits.
-				b.UnlockBits(bmpData);
+				bitmap.UnlockBits(bmpData);
 			} else {
 				Log(string.Format("Write() input of of range. x={0}, y={1}", x, y), true);
 			}
@@ -1181,11 +1181,11 @@ namespace VeltaLix {
 					}
 					break;
 				case 3: // InstanceCrawl
-					var Color = Crawl_GetPixelColor(51, 44);
+					var color = Crawl_GetPixelColor(51, 44);
 					// Crawl_InstanceNo 3 marks a menu without instances. The next pass closes the
 					// table without clicking back.
 					if (Crawl_InstanceNo == 0) {
-						if (Color == "ff302c40") {						
+						if (color == "ff302c40") {						
 							Crawlfile.WriteLine("<td rowspan=2>");
 							Crawl_WriteImage(Crawlfile);	
 							Crawl_WriteMouse(40, 60);
@@ -1210,7 +1210,7 @@ namespace VeltaLix {
 						Crawlfile.WriteLine("<table border=\"1\">");
 						Crawlfile.WriteLine("<tr>");
 						Crawl_RowAdded = true;
-						if (Color == "ff302c40") {
+						if (color == "ff302c40") {
 							Crawl_WriteMouse(80, 60);
 						}						
 						Crawl_InstanceNo = 2;
@@ -1372,17 +1372,17 @@ namespace VeltaLix {
 		}
 
 		private string Crawl_GetPixelColor(int X, int Y) {
-			Bitmap b2 = (Bitmap)pbScreen.Image;
+			Bitmap bitmap = (Bitmap)pbScreen.Image;
 			// Coordinates are in bitmap space, 0 to 319 and 0 to 239.
-			return b2.GetPixel(X, Y).Name;
+			return bitmap.GetPixel(X, Y).Name;
 		}
 
 		private Boolean Crawl_WindowHasOnlyColor(int Xstart, int Ystart, int W, int H, string color) {
-			Bitmap b2 = (Bitmap)pbScreen.Image;
+			Bitmap bitmap = (Bitmap)pbScreen.Image;
 			bool result = true;
 			for (int x = Xstart; x < Xstart + W; x++) {
 				for (int y = Ystart; y < Ystart + H; y++) {
-					if (b2.GetPixel(x, y).Name != color) {
+					if (bitmap.GetPixel(x, y).Name != color) {
 						result = false;
 					}
 				}
