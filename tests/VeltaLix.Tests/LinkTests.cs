@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Xunit;
 
 namespace VeltaLix.Tests {
-	/// <summary>The WLAN jobs against the stand-in device: connect, live screen, touch, disconnect, crawl.</summary>
+	/// <summary>The WLAN link against the stand-in device: connect, live screen, touch, disconnect, crawl.</summary>
 	public class LinkTests {
 		// the stand-in's colours as the program widens them from RGB565
 		const string White = "fff8fcf8", Row = "ff0000f8", Highlight = "fff80000";
@@ -97,7 +97,7 @@ namespace VeltaLix.Tests {
 						App.Field<ToolStripButton>(f, "tsbCrawl").PerformClick();
 						// the crawl steps every 2 s on a 1 s timer; the test lets it step at once
 						App.Field<Timer>(f, "timerDisconnect").Interval = 50;
-						// its last step opens the file, which Mono refuses (shared/NOTES.md)
+						// its last step opens the file, which Mono refuses (README, Under Mono)
 						Assert.Throws<Win32Exception>(() => App.Until(() => {
 							if (App.Field<DateTime>(f, "LastCrawlEventTime") != DateTime.MinValue) {
 								App.SetField(f, "LastCrawlEventTime", DateTime.Now.AddSeconds(-3));

@@ -5,7 +5,7 @@ using System.Xml;
 using Xunit;
 
 namespace VeltaLix.Tests {
-	/// <summary>The rules the jobs rest on: the stream and serial parsers and the XML parameter reads.</summary>
+	/// <summary>The rules beneath the links: the stream and serial parsers and the XML parameter reads.</summary>
 	public class RuleTests {
 		static int Message(MainForm f, params ushort[] words) {
 			return (int)App.Call(f, "ProcessMessage", (object)words);
@@ -59,7 +59,7 @@ namespace VeltaLix.Tests {
 
 		[Fact]
 		public void SerialWordParser_AoGetReplies_PixelBlock_InvalidType_Gap() {
-			// Mono raises no DataReceived and a pseudo terminal refuses 128000 baud (shared/NOTES.md),
+			// Mono raises no DataReceived and a pseudo terminal refuses 128000 baud (README, Under Mono),
 			// so the words are handed on here; a TCP link to a silent device takes the touch
 			using (var device = new Responder("127.0.0.5").Connectable()) {
 				App.Run(new[] { "127.0.0.5" }, f => {

@@ -116,7 +116,7 @@ namespace VeltaLix.Tests {
 
 		[Fact]
 		public void OpenInBrowser_WebAndXml_MeetMonoProcessStartLimit() {
-			// Mono's Process.Start(url) always throws on Linux (shared/NOTES.md)
+			// Mono's Process.Start(url) always throws on Linux (README, Under Mono)
 			App.Run(new[] { "127.0.0.9" }, f => {
 				Assert.Throws<Win32Exception>(() => App.Field<ToolStripMenuItem>(f, "webToolStripMenuItem").PerformClick());
 				Assert.Throws<Win32Exception>(() => App.Field<ToolStripMenuItem>(f, "xmlToolStripMenuItem").PerformClick());
