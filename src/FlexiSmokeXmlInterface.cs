@@ -63,11 +63,11 @@ namespace VeltaLix
             {
                 var request = WebRequest.Create(url);
 
-                using (var HttpWebResponseTask = request.GetResponseAsync())
+                using (var responseTask = request.GetResponseAsync())
                 {
                     try
                     {
-                        var response = (HttpWebResponse)await HttpWebResponseTask;
+                        var response = (HttpWebResponse)await responseTask;
 
                         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                         {
