@@ -72,6 +72,8 @@ namespace VeltaLix {
 
 		List<ushort> buffer = new List<ushort>();
 		DateTime lastRx = DateTime.Now;
+		// a longer gap between serial words discards a partial message
+		const int gapMilliseconds = 500;
 		// the first byte of a word that the next serial event completes, -1 for none
 		int oddByte = -1;
 		private class PixelData {
@@ -489,7 +491,7 @@ namespace VeltaLix {
 			TimeSpan ts = DateTime.Now - lastRx;
 			// A gap of more than 500 ms discards a partial message, so a lost byte cannot leave
 			// the parser out of step for good.
-			if (ts.TotalMilliseconds > 500 && buffer.Count > 0) {
+			if (ts.TotalMilliseconds > gapMilliseconds && buffer.Count > 0) {
 				buffer.Clear();
 			}
 			lastRx = DateTime.Now;
@@ -971,7 +973,7 @@ namespace VeltaLix {
 				int bytesRead = (sender as SerialPort).BytesToRead;
 				byte[] buffer = new byte[bytesRead + 1];
 				int kept = 0;
-				if (oddByte >= 0 && (DateTime.Now - lastRx).TotalMilliseconds <= 500) {
+				if (oddByte >= 0 && (DateTime.Now - lastRx).TotalMilliseconds <= gapMilliseconds) {
 					buffer[kept++] = (byte)oddByte;
 				}
 				bytesRead = kept + (sender as SerialPort).Read(buffer, kept, bytesRead);
